@@ -1,0 +1,3 @@
+namespace IRecycle.Core;
+
+public enum EncryptionState { Unknown, Off, On }
