@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace IRecycle.App;
+
+public partial class App : Application
+{
+}
