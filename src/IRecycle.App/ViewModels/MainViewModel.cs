@@ -584,8 +584,8 @@ public sealed class MainViewModel : ObservableObject
         {
             // Local settings are written before the service call, so a failed call still leaves
             // them saved, as the message states. SelectedRetention is assumed non-null here.
-            await _ipc.SendAsync(new IpcRequest { Op = IpcOp.SetConfig, Retention = new RetentionConfig { Mode = SelectedRetention!.Mode, CustomDays = CustomRetentionDays } });
-            StatusText = "Settings saved.";
+            var resp = await _ipc.SendAsync(new IpcRequest { Op = IpcOp.SetConfig, Retention = new RetentionConfig { Mode = SelectedRetention!.Mode, CustomDays = CustomRetentionDays } });
+            StatusText = resp.Ok ? "Settings saved." : "Saved locally; service update failed: " + resp.Error;
         }
         catch (Exception ex) { StatusText = "Saved locally; service update failed: " + ex.Message; }
     }
