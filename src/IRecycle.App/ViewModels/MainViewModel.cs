@@ -552,7 +552,7 @@ public sealed class MainViewModel : ObservableObject
             DeepCleanText = "Clearing thumbnail cache...";
             // The cache wipe runs on a pool thread so Explorer's restart does not freeze the
             // window.
-            var (files, bytes) = await System.Threading.Tasks.Task.Run(ThumbnailCleaner.ClearNow);
+            var (files, bytes) = await Task.Run(ThumbnailCleaner.ClearNow);
             // Results are shown in the deep-clean text area although Deep Clean itself is not
             // running.
             DeepCleanText = files > 0 ? $"Cleared {files} thumbnail cache file(s) ({Format.Size(bytes)}). Tip: run Deep Clean to also wipe the freed space." : "Thumbnail cache was already empty (or nothing to remove).";
@@ -595,8 +595,7 @@ public sealed class MainViewModel : ObservableObject
         try
         {
             // Local, read-only detection - no service round-trip needed.
-            var p = await System.Threading.Tasks.Task.Run(() => FdeManager.GetProtection("C:"));
-            Protection = p;
+            Protection = await Task.Run(() => FdeManager.GetProtection("C:"));
         }
         catch { }
     }
@@ -618,7 +617,7 @@ public sealed class MainViewModel : ObservableObject
     {
         try
         {
-            var vol = await System.Threading.Tasks.Task.Run(() => FdeStatus.Check("C:"));
+            var vol = await Task.Run(() => FdeStatus.Check("C:"));
             // Any state other than fully on, including unknown, raises the warning; the text tells
             // off apart from unconfirmed.
             if (vol.State != EncryptionState.On)
